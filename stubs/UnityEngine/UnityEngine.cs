@@ -40,6 +40,7 @@ namespace UnityEngine
             else
             {
                 Scene.objects.Remove((GameObject)obj);
+                ((GameObject)obj).components.ForEach(c => c.destroyed = true);
             }
         }
 
