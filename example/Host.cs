@@ -75,9 +75,7 @@ namespace Grav.Example
         // What the engine sends to both bodies when they collide.
         public static void Collide(GameObject a, GameObject b, Vector2 relativeVelocity, params Vector2[] points)
         {
-            Collision2D collision = new Collision2D();
-            collision.relativeVelocity = relativeVelocity;
-            collision.contacts = points.Select(p => new ContactPoint2D { point = p }).ToArray();
+            Collision2D collision = new Collision2D { relativeVelocity = relativeVelocity, contacts = points.Select(p => new ContactPoint2D { point = p }).ToArray() };
             a.SendMessage("OnCollisionEnter2D", collision);
             b.SendMessage("OnCollisionEnter2D", collision);
         }
@@ -96,12 +94,7 @@ namespace Grav.Example
             return obj;
         }
 
-        private static AudioClip Clip(string name)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            return clip;
-        }
+        private static AudioClip Clip(string name) => new AudioClip { name = name };
 
         private static GameObject Body(string name, float x)
         {
@@ -127,10 +120,8 @@ namespace Grav.Example
             control.throttleAxis = new ShipControllerNew.Axis("Throttle " + id, 1.0f);
             control.strafeAxis = new ShipControllerNew.Axis("Strafe " + id, 1.0f);
             control.rotateAxis = new ShipControllerNew.Axis("Rotate " + id, 1.0f);
-            control.grabAxisClick = new AxisClick();
-            control.grabAxisClick.axisName = "Grab " + id;
-            control.shotAxisClick = new AxisClick();
-            control.shotAxisClick.axisName = "Shot " + id;
+            control.grabAxisClick = new AxisClick { axisName = "Grab " + id };
+            control.shotAxisClick = new AxisClick { axisName = "Shot " + id };
             control.grabSliderName = "GrabSlider " + id;
             control.shotSliderName = "ShotSlider " + id;
             control.shotEffectName = "Shoot FX " + id;

@@ -54,17 +54,13 @@ namespace UnityEngine
         public static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<(Object obj, float time)> delayed = new List<(Object obj, float time)>();
 
-        // Destroys every object and resets Time, Input, Cursor and Application for a new scene.
+        // Destroys every object, and the input and quitting of the last scene.
         public static void Clear()
         {
             objects.ToList().ForEach(Object.Destroy);
             delayed.Clear();
-            Time.timeScale = 1.0f;
-            Time.time = 0.0f;
             Input.axes.Clear();
             Input.keysDown.Clear();
-            Cursor.lockState = CursorLockMode.None;
-            Cursor.visible = true;
             Application.quitRequested = false;
         }
 
