@@ -37,10 +37,10 @@ namespace UnityEngine
             {
                 component.gameObject.components.Remove(component);
             }
-            else
+            else if (obj is GameObject gameObject)
             {
-                Scene.objects.Remove((GameObject)obj);
-                ((GameObject)obj).components.ForEach(c => c.destroyed = true);
+                Scene.objects.Remove(gameObject);
+                gameObject.components.ForEach(c => c.destroyed = true);
             }
         }
 
