@@ -57,16 +57,19 @@ namespace Grav.Example
             return logic;
         }
 
-        // One frame: FixedUpdate while the time scale is above 0, then Update, to every active object.
-        public static void Frame()
+        // Runs frames: each sends FixedUpdate while the time scale is above 0, then Update, to every active object.
+        public static void Frame(int frames = 1)
         {
-            GameObject[] objects = Scene.objects.Where(o => o.activeInHierarchy).ToArray();
-            if (Time.timeScale > 0.0f)
+            for (int f = 0; f < frames; f++)
             {
-                Array.ForEach(objects, o => o.SendMessage("FixedUpdate"));
+                GameObject[] objects = Scene.objects.Where(o => o.activeInHierarchy).ToArray();
+                if (Time.timeScale > 0.0f)
+                {
+                    Array.ForEach(objects, o => o.SendMessage("FixedUpdate"));
+                }
+                Array.ForEach(objects, o => o.SendMessage("Update"));
+                Scene.EndFrame();
             }
-            Array.ForEach(objects, o => o.SendMessage("Update"));
-            Scene.EndFrame();
         }
 
         // What the engine sends when other's collider enters the trigger of target (a goal).
@@ -142,10 +145,7 @@ namespace Grav.Example
         // Runs the frames, then prints what the screen shows and which sounds play.
         private static void Step(string step, int frames = 1)
         {
-            for (int f = 0; f < frames; f++)
-            {
-                Frame();
-            }
+            Frame(frames);
             string tab = Get("GameOver").activeInHierarchy ? new[] { "Draw", "Blue", "Yellow" }.First(t => Get(t).activeSelf) : "hidden";
             Console.WriteLine($"{step}: {Texts("Time", "ScoreA", "ScoreB")}, menu {(Get("MainMenu").activeInHierarchy ? "shown" : "hidden")}, game over {tab}");
             Console.WriteLine("  velocities: " + string.Join(", ", new[] { "ShipA", "ShipB", "Ball" }.Select(n => n + " " + Get(n).GetComponent<Rigidbody2D>().velocity)));

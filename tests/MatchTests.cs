@@ -16,14 +16,6 @@ public class MatchTests
     private static Rigidbody2D Body(string name) => Host.Get(name).GetComponent<Rigidbody2D>();
     private static AudioSource Sound(string obj, string clip) => Host.Get(obj).GetComponents<AudioSource>().First(s => s.clip.name == clip);
 
-    private static void Frames(int count)
-    {
-        for (int f = 0; f < count; f++)
-        {
-            Host.Frame();
-        }
-    }
-
     private static void AssertBallOnSpawnAtRest()
     {
         Assert.Contains(GameObject.FindGameObjectsWithTag("BallSpawn"), s => s.transform.position.Equals(Host.Get("Ball").transform.position));
@@ -89,10 +81,10 @@ public class MatchTests
         game.scores[1] = scoreB;
         Host.Frame();
         Assert.Equal("1:00", Text("Time"));
-        Frames(50);
+        Host.Frame(50);
         Assert.Equal("0:59", Text("Time"));
 
-        Frames(3000);
+        Host.Frame(3000);
 
         Assert.Equal("0:00", Text("Time"));
         Assert.Equal(0.0f, Time.timeScale);
@@ -109,12 +101,12 @@ public class MatchTests
         game.StartMatch();
         Host.Frame();
         Input.keysDown.Add(KeyCode.Escape);
-        Frames(100);
+        Host.Frame(100);
         Assert.Equal("4:59", Text("Time"));
         Assert.True(Host.Get("MainMenu").activeSelf && Host.Get("Darkener").activeSelf && Host.Get("ResumeButton").GetComponent<Button>().interactable);
 
         game.Resume();
-        Frames(100);
+        Host.Frame(100);
         Assert.Equal("4:57", Text("Time"));
         Assert.False(Host.Get("Darkener").activeSelf);
         game.ToggleRunning();
@@ -214,10 +206,10 @@ public class MatchTests
     public void HeldBallIsLetGoAfterGrabTime()
     {
         StartAndGrab();
-        Frames(20);
+        Host.Frame(20);
         Assert.NotNull(Host.Get("ShipA").GetComponent<Joint2D>());
 
-        Frames(10);
+        Host.Frame(10);
 
         Assert.Null(Host.Get("ShipA").GetComponent<Joint2D>());
     }
