@@ -13,10 +13,10 @@ namespace bla.LanteTor.Grav
             public string name;
             public float sensitivity;
 
-            public Axis(string name0, float sensitivity0)
+            public Axis(string name, float sensitivity)
             {
-                this.name = name0;
-                this.sensitivity = sensitivity0;
+                this.name = name;
+                this.sensitivity = sensitivity;
             }
 
             public float GetInput()
