@@ -84,7 +84,7 @@ namespace bla.LanteTor.Grav
             grabberEffectL.SetActive(false);
             grabberEffectR.SetActive(false);
 
-            shotEffectPrefab = GameObject.Find(shotEffectName).gameObject;
+            shotEffectPrefab = GameObject.Find(shotEffectName);
             shotEffectPrefab.SetActive(false);
 
             shotAudio = gameObject.AddComponent<AudioSource>();
