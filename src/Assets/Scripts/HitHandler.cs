@@ -38,7 +38,7 @@ public class HitHandler : MonoBehaviour
             }
             avgPoint /= collision.contacts.Length;
 
-            GameObject effect = Instantiate(hitEffectPrefab, avgPoint, Quaternion.identity) as GameObject;
+            GameObject effect = Instantiate(hitEffectPrefab, avgPoint, Quaternion.identity);
             effect.SetActive(true);
             Destroy(effect, hitEffectDestroyDelay);
         }
