@@ -91,7 +91,7 @@ namespace bla.LanteTor.Grav
         {
             shipControlA.OnGoal();
             shipControlB.OnGoal();
-            this.ShotGoalEffect(playerId);
+            this.ShowGoalEffect(playerId);
 
             scores[1 - playerId]++;
             UpdateScores();
@@ -99,7 +99,7 @@ namespace bla.LanteTor.Grav
             this.StartRound();
         }
 
-        private void ShotGoalEffect(int playerId)
+        private void ShowGoalEffect(int playerId)
         {
             GameObject goalEffect = (playerId == 0) ? goalEffectA : goalEffectB;
             GameObject effect = Instantiate(goalEffect);
