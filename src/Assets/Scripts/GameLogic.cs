@@ -44,7 +44,7 @@ namespace bla.LanteTor.Grav
 
         void UpdateTime()
         {
-            timeText.text = "" + Mathf.FloorToInt(matchTime / 60.0f).ToString("0") + ":" + (Mathf.FloorToInt(matchTime) % 60).ToString("00");
+            timeText.text = Mathf.FloorToInt(matchTime / 60.0f).ToString("0") + ":" + (Mathf.FloorToInt(matchTime) % 60).ToString("00");
         }
 
         void SpawnObject(GameObject obj, Vector2 position)
@@ -224,7 +224,7 @@ namespace bla.LanteTor.Grav
         {
             for (int a = 0; a < gravitables.Length; a++)
             {
-                for (int b = (a + 1); b < gravitables.Length; b++)
+                for (int b = a + 1; b < gravitables.Length; b++)
                 {
                     Rigidbody2D aBody = gravitables[a].GetComponent<Rigidbody2D>();
                     Rigidbody2D bBody = gravitables[b].GetComponent<Rigidbody2D>();
@@ -232,7 +232,7 @@ namespace bla.LanteTor.Grav
                     Vector2 force = gamma * (aBody.mass * bBody.mass / r.SqrMagnitude()) * r.normalized;
                     if (force.magnitude > maxForce)
                     {
-                        force *= maxForce / (force.magnitude);
+                        force *= maxForce / force.magnitude;
                     }
                     aBody.AddForce(force);
                     bBody.AddForce(-force);

@@ -19,7 +19,7 @@ namespace bla.LanteTor.Grav
         {
             float thrust = throttleSensitivity * Input.GetAxis(throttleAxis);
             float rotation = rotatorSensitivity * Input.GetAxis(rotatorAxis);
-            body.AddForce(Quaternion.Euler(0.0f, 0.0f, body.rotation) * (new Vector2(0.0f, thrust)));
+            body.AddForce(Quaternion.Euler(0.0f, 0.0f, body.rotation) * new Vector2(0.0f, thrust));
             body.AddTorque(-rotation);
         }
     }

@@ -184,7 +184,7 @@ namespace bla.LanteTor.Grav
 
         private void ShotBall()
         {
-            ballBody.AddForce((Quaternion.Euler(0.0f, 0.0f, body.rotation) * (new Vector2(0.0f, 10.0f))), ForceMode2D.Impulse);
+            ballBody.AddForce(Quaternion.Euler(0.0f, 0.0f, body.rotation) * new Vector2(0.0f, 10.0f), ForceMode2D.Impulse);
             ReleaseBall();
             shotLock = shotTime;
 
