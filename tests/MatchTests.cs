@@ -1,4 +1,4 @@
-// The jobs of ../shared/jobs.md, run through the example's scene and frame step as the engine would run them.
+// The game's jobs, run through the example's scene and frame step as the engine would run them.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
